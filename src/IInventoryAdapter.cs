@@ -15,8 +15,8 @@ public interface IInventoryAdapter
 }
 
 /// <summary>
-/// Reads LocalPlayer.Inventory on every call, because the player's inventory is replaced when a
-/// save is loaded. Without an inventory nothing is held.
+/// Reads LocalPlayer.Inventory on every call, so it always works on the current player's
+/// inventory. Without an inventory nothing is held.
 /// </summary>
 internal sealed class PlayerInventoryAdapter : IInventoryAdapter
 {

@@ -22,9 +22,9 @@ namespace BepInEx
     public static class Paths
     {
         /// <summary>
-        /// The host may point it elsewhere; relative paths resolve against the working directory.
+        /// Relative, so it resolves against the working directory, as in the game's folder.
         /// </summary>
-        public static string ConfigPath { get; set; } = Path.Combine("BepInEx", "config");
+        public static string ConfigPath { get; } = Path.Combine("BepInEx", "config");
     }
 }
 

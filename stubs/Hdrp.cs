@@ -1,7 +1,5 @@
-// Stand-in for Unity's High Definition Render Pipeline: a volume with a profile of components, and
-// the depth-of-field override with its parameters. Nothing is rendered.
-using System.Collections.Generic;
-
+// Stand-in for Unity's High Definition Render Pipeline: a volume with a profile, and the
+// depth-of-field override with its parameters. Nothing is rendered.
 namespace UnityEngine.Rendering
 {
     public sealed class Volume : Component
@@ -17,14 +15,7 @@ namespace UnityEngine.Rendering
 
     public sealed class VolumeProfile : ScriptableObject
     {
-        public List<VolumeComponent> components { get; } = new();
-
-        public T Add<T>(bool overrides) where T : VolumeComponent, new()
-        {
-            T component = new();
-            components.Add(component);
-            return component;
-        }
+        public T Add<T>(bool overrides) where T : VolumeComponent, new() => new();
     }
 
     public class VolumeComponent : ScriptableObject

@@ -120,6 +120,7 @@ public sealed class JobTests : IClassFixture<HostFixture>
     public void Job02_FreezingDamagesAfterGraceWithReactionAndSound()
     {
         int sounds = _host.Stats._sfx.HurtSoundsPlayed;
+        int hitReacts = _host.Stats.HitReactsPlayed;
         _host.Animator.ResetTrigger("knockBackTrigger");
 
         _host.Frames(3.9f, true);
@@ -129,6 +130,7 @@ public sealed class JobTests : IClassFixture<HostFixture>
         Assert.Equal(95f, _host.Vitals.GetHealth());
         Assert.True(_host.Animator.GetBool("knockBackTrigger"));
         Assert.Equal(sounds + 1, _host.Stats._sfx.HurtSoundsPlayed);
+        Assert.Equal(hitReacts + 1, _host.Stats.HitReactsPlayed);
 
         _host.Frames(5f, true);
         Assert.Equal(90f, _host.Vitals.GetHealth());

@@ -165,7 +165,7 @@ internal static class HeldPropService
             }
 
             // Inactive children are included so renderers on disabled parts also get the layer.
-            Renderer[] renderers = (Renderer[])
+            Renderer[] renderers =
                 _heldInstance.GetComponentsInChildren<
                     Renderer>(true);
 

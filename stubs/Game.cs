@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// Health, target health, vitality and hydration, each out of a maximum of 100.
+/// Health, vitality and hydration, each out of a maximum of 100; target health is not kept.
 /// </summary>
 public sealed class Vitals
 {
@@ -22,14 +22,14 @@ public sealed class Vitals
     private float _vitality = Max;
     private float _hydration = Max;
 
-    public float TargetHealth { get; private set; } = Max;
-
     public float GetHealth() => _health;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetHealth(float value) => _health = Math.Clamp(value, 0f, Max);
 
-    public void SetTargetHealth(float value) => TargetHealth = value;
+    public void SetTargetHealth(float value)
+    {
+    }
 
     public void ApplyDamage(float damage) => _health = Math.Max(0f, _health - damage);
 

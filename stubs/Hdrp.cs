@@ -35,7 +35,6 @@ namespace UnityEngine.Rendering.HighDefinition
 {
     public enum DepthOfFieldMode
     {
-        Off,
         Manual
     }
 

@@ -23,10 +23,7 @@ namespace Il2CppSystem
     {
         public Nullable(T value)
         {
-            Value = value;
         }
-
-        public T Value { get; }
     }
 }
 
